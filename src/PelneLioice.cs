@@ -30,7 +30,8 @@ namespace PelneLio
         {
             // The search thread starts before the connection exists. It only touches _workBuffer,
             // so it can run with an empty buffer.
-            _searchThread = new Thread(BufferSearchering);
+            // As a background thread it does not keep the process alive after Main returns.
+            _searchThread = new Thread(BufferSearchering) { IsBackground = true };
             _searchering = true;
             _searchThread.Start();
 
