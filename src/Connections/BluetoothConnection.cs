@@ -59,7 +59,7 @@ namespace PelneLio.Connections
                 _stream = _bluetoothClient.GetStream();
                 _reading = true;
                 // The reader thread starts only after the stream exists. It keeps running until
-                // Close clears _reading and the blocked Read returns.
+                // Close clears _reading and closing the stream ends the blocked Read.
                 _readingThread = new Thread(Reading);
                 _readingThread.Start();
                 connected = true;
@@ -103,7 +103,7 @@ namespace PelneLio.Connections
             try
             {
                 // Clearing the flag first lets the reader loop exit once closing the stream
-                // unblocks its pending Read.
+                // makes its pending Read throw.
                 _reading = false;
                 _stream.Close();
                 _bluetoothClient.Close();
@@ -138,8 +138,16 @@ namespace PelneLio.Connections
             {
                 if (_stream != null)
                 {
-                    // This call blocks until data arrives.
-                    length = _stream.Read(buffer, 0, buffer.Length);
+                    // This call blocks until data arrives. Once Close closes the stream it throws,
+                    // and the reader thread ends quietly.
+                    try
+                    {
+                        length = _stream.Read(buffer, 0, buffer.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        break;
+                    }
                     if (length > 0)
                     {
                         byte[] data = new byte[length];
