@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using PelneLio;
 using PelneLio.Connections;
 using PelneLio.DataTypes;
@@ -97,6 +99,12 @@ namespace PelneLio.Tests
             Assert.True(_infoPacks.TryTake(out string second, Timeout));
             Assert.Equal(new[] { "01 0A FF", "55 10" }, new[] { first, second });
             Assert.False(_infoPacks.TryTake(out _, TimeSpan.FromMilliseconds(500)));
+
+            // When the robot closes its end, the reader thread ends instead of spinning on empty reads.
+            robot.Close();
+            object connection = typeof(PelneLioice).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_pelneLioice);
+            Thread readingThread = (Thread)connection.GetType().GetField("_readingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connection);
+            Assert.True(readingThread.Join(Timeout));
         }
 
         [Fact]

@@ -59,7 +59,8 @@ namespace PelneLio.Connections
                 _stream = _bluetoothClient.GetStream();
                 _reading = true;
                 // The reader thread starts only after the stream exists. It keeps running until
-                // Close clears _reading and closing the stream ends the blocked Read.
+                // the device closes its end, or Close clears _reading and closing the stream ends
+                // the blocked Read.
                 _readingThread = new Thread(Reading);
                 _readingThread.Start();
                 connected = true;
@@ -155,6 +156,11 @@ namespace PelneLio.Connections
                         // The event is raised on the reader thread, and there must be at least one
                         // subscriber.
                         HasDataEvent(data);
+                    }
+                    else
+                    {
+                        // Read returns 0 once the device closes its end: no more data will come.
+                        break;
                     }
                 }else
                 {
