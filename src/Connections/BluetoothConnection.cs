@@ -46,6 +46,8 @@ namespace PelneLio.Connections
             bool connected = false;
             try
             {
+                // An earlier connection is closed first, so that its reader thread ends.
+                Close();
                 _bluetoothClient = new BluetoothClient();
                 // The device is matched by display name, and the first match wins. If no
                 // discovered device has that name, First throws, and the catch below turns that
